@@ -34,7 +34,8 @@ namespace SDMToAndroid.Tests
             foreach(string entry in entries)
             {
                 string path = Path.Combine(root, entry);
-                Directory.CreateDirectory(entry.EndsWith("/") ? path : Path.GetDirectoryName(path));
+                // For a folder entry, the trailing / makes GetDirectoryName the folder itself.
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
                 if(!entry.EndsWith("/"))
                     File.WriteAllText(path, entry);
             }
