@@ -101,9 +101,10 @@ namespace SDMToAndroid
             private set
             {
                 // Devices of the old list are disposed before it is replaced, including when it is
-                // set to null.
+                // set to null; the selected device is one of them, so it is let go first.
                 if(_devList != null)
                 {
+                    CurrDev = null;
                     foreach(PortableDevice dev in _devList)
                         dev.Dispose();
                 }
@@ -201,7 +202,7 @@ namespace SDMToAndroid
                     if(Directory.GetFiles(root).Length > 0)
                         return false;
                     try { Directory.Delete(root); }
-                    catch { }
+                    catch { return false; }
                     return true;
                 }
             } while(delete);
@@ -213,6 +214,7 @@ namespace SDMToAndroid
 
         public static string SelectDevice(string devId)
         {
+            CheckDevList();
             CurrDev = (from d in DevList
                        where d.DeviceId == devId
                        select d).FirstOrDefault();
@@ -243,8 +245,9 @@ namespace SDMToAndroid
                 foreach(string file in toDelete)
                     File.Delete(file);
             }
-            catch { }
-            // Null means nothing usable was copied: the folder ended up empty and was deleted.
+            catch { return null; }
+            // Null means nothing usable was copied: the copy failed, or the folder ended up empty
+            // and was deleted.
             if(RemoveEmptyDir(local))
                 return null;
             return local;
@@ -259,7 +262,8 @@ namespace SDMToAndroid
             try
             {
                 // Remove local path, if exist
-                var todel = Directory.GetDirectories(GetTmpPath(),
+                var todel = !Directory.Exists(GetTmpPath()) ? new string[0] :
+                            Directory.GetDirectories(GetTmpPath(),
                                                      devDir, SearchOption.AllDirectories);
                 if (todel.Length > 0)
                 {

@@ -92,12 +92,17 @@ namespace SDMToAndroid.Tests
             string dev = MakeDevice("phone", "Android/Visits/visits.txt", "Android/Photos/photo.txt");
             _sdm.RefreshDevices();
             _sdm.SelectDevice(dev);
-            string android = Path.Combine(_sdm.CopyData(null), "BELVEDOR.DAT", "Android");
+            string local = _sdm.CopyData(null), android = Path.Combine(local, "BELVEDOR.DAT", "Android");
             _sdm.ClearDevice("Visits");
             Assert.False(Directory.Exists(Path.Combine(android, "Visits")));
             Assert.False(Directory.Exists(Path.Combine(DataRoot(dev), "Android", "Visits")));
             Assert.True(Directory.Exists(Path.Combine(android, "Photos")));
             Assert.True(Directory.Exists(Path.Combine(DataRoot(dev), "Android", "Photos")));
+
+            // With no local copy, the folder on the device is still deleted.
+            Directory.Delete(local, true);
+            _sdm.ClearDevice("Photos");
+            Assert.False(Directory.Exists(Path.Combine(DataRoot(dev), "Android", "Photos")));
         }
 
         [Fact]
@@ -110,6 +115,8 @@ namespace SDMToAndroid.Tests
             _sdm.Close(false);
             Assert.False(Directory.Exists(local));
             Assert.True(Directory.Exists(DataRoot(dev)));
+            // Close lets the device go, so nothing is left to copy from.
+            Assert.Null(_sdm.CopyData(null));
 
             _sdm.RefreshDevices();
             _sdm.SelectDevice(dev);
