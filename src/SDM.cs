@@ -33,6 +33,6 @@ namespace SDMToAndroid
         { return SDMData.CopyData(pathId); }
 
         public void ClearDevice(string devDir)
-        { SDMData.ClearCurrrDevice(devDir); }
+        { SDMData.ClearCurrDevice(devDir); }
     }
 }

@@ -253,7 +253,7 @@ namespace SDMToAndroid
             return local;
         }
 
-        public static void ClearCurrrDevice(string devDir)
+        public static void ClearCurrDevice(string devDir)
         {
             // Deletes folders named devDir in the local copy, then the folder of that name under
             // the device data root.
