@@ -158,13 +158,13 @@ namespace SDMToAndroid
                     return null;
                 // The data path only counts if an Android folder within it holds at least one
                 // subfolder that is not empty.
-                PortableDeviceFolder tmp = device.FindFolder(path, "Android", 5);
-                if(tmp == null)
+                PortableDeviceFolder android = device.FindFolder(path, "Android", 5);
+                if(android == null)
                     return null;
-                device.Enumerate(tmp, true);
-                if(tmp.Files.Count == 0)
+                device.Enumerate(android, true);
+                if(android.Files.Count == 0)
                     return null;
-                foreach(PortableDeviceFolder dir in tmp.Files.OfType<PortableDeviceFolder>())
+                foreach(PortableDeviceFolder dir in android.Files.OfType<PortableDeviceFolder>())
                 {
                     device.Enumerate(dir, true);
                     if(dir.Files.Count > 0)
@@ -275,9 +275,9 @@ namespace SDMToAndroid
                 if (CurrDev == null || _currRootPath == null)               
                     return;
 
-                var mypath = CurrDev.FindFolder(_currRootPath, devDir);
-                if (mypath != null)
-                    CurrDev.DeletePath(mypath);
+                var devPath = CurrDev.FindFolder(_currRootPath, devDir);
+                if (devPath != null)
+                    CurrDev.DeletePath(devPath);
             }
             catch { }
         }
